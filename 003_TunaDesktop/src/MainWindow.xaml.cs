@@ -92,6 +92,10 @@ namespace TunaDesktop
 
             windowManager = new WindowManager();
 
+            // The volume slider and the tone knobs are bound to the tuner's effects settings
+            Volume.DataContext = tuner.EffectsSettings;
+            tonePanel.DataContext = tuner.EffectsSettings;
+
             // Disable the tone panel depending on the effects enabled setting
             Action syncTonePanel = delegate
                                    {
