@@ -501,6 +501,8 @@ namespace JalsaRio
 	    {
 		    // Stopping a disposed player throws rather than returning false.
 		    if (disposed) { throw new ObjectDisposedException("Mp3StreamPlayer"); }
+		    // A connect still under way sees this and stops instead of starting playback.
+		    stopping = true;
 
 			lock (stopLock)
 			{
