@@ -30,6 +30,7 @@ namespace StreamLibExample
                 Step("genre " + genre, tuner, () => tuner.SetGenre(genre, false));
                 Step("next station", tuner, () => { tuner.Stop(); tuner.MoveNext(); });
                 Step("store as preset 0", tuner, () => tuner.StoreCurrentAsPreset(0));
+                Step("next station", tuner, () => { tuner.Stop(); tuner.MoveNext(); });
                 Step("go to preset 0", tuner, () => { tuner.Stop(); tuner.GoPreset(0); });
 
                 tuner.Stop();

@@ -23,13 +23,15 @@ namespace StreamLib.Tuna
 		private MultiServerTunaClient tunaClient;
 		private StreamInfo currentStream;
 		private bool autoplay = true;
+		private bool stopping;
+		private bool playAfterStop;
 
 		public Tuner(int numPresets)
 		{
 			presets = new Presets(numPresets);
 			player = new Player(audioSettings);
 			player.PropertyChanged += (s, e) => NotifyPropertyChanged(e.PropertyName);
-			player.PlaybackStopped += () => Raise(PlaybackStopped);
+			player.PlaybackStopped += OnPlayerStopped;
 			player.PlaybackFailed += (s, e) => { var h = PlaybackFailed; if (h != null) h(this, e); };
 			player.ConnectionError += (s, e) => { var h = ConnectionError; if (h != null) h(this, e); };
 
@@ -143,9 +145,20 @@ namespace StreamLib.Tuna
 		{
 			CurrentStreamId = streamId;
 			// The back channel answers a new room with its streams. The room it is already in
-			// sends nothing again, so its stream is played from here.
+			// sends nothing again, so its stream is played from here; a stop still under way would
+			// swallow that play of the same stream, so then it plays once stopped.
 			if (!tunaClient.ChangeRoom(streamId) && currentStream != null && Autoplay)
+			{
+				lock (player)
+				{
+					if (stopping)
+					{
+						playAfterStop = true;
+						return;
+					}
+				}
 				Play();
+			}
 		}
 
 		public bool Play()
@@ -159,7 +172,26 @@ namespace StreamLib.Tuna
 		public void Stop()
 		{
 			if (!IsReady) throw new NotReadyException();
+			lock (player)
+			{
+				playAfterStop = false;
+				stopping = player.IsPlaying;
+			}
 			player.Stop();
+		}
+
+		private void OnPlayerStopped()
+		{
+			bool play;
+			lock (player)
+			{
+				stopping = false;
+				play = playAfterStop;
+				playAfterStop = false;
+			}
+			if (play)
+				Play();
+			Raise(PlaybackStopped);
 		}
 
 		public void StoreCurrentAsPreset(int index)
