@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using StreamLib;
+using StreamLib.Json;
 using TunaDesktop.Models;
 
 namespace TunaDesktop.Controls.MarqueeSearch.SubControls
