@@ -48,7 +48,7 @@ namespace TunaDesktop
             webClient.DownloadStringAsync(uri);
         }
 
-        internal static string ReadMeta(string html)
+        private static string ReadMeta(string html)
         {
             string title = null;
             string description = null;
