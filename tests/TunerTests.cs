@@ -55,6 +55,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AStationTunedWithNoGenreCountsAsConnected()
+        {
+            SpeakerWav.Listen();
+            var stations = new BlockingCollection<string>();
+            using (var tuner = new Tuner(10))
+            {
+                tuner.Station += stations.Add;
+                tuner.Initialize();
+
+                tuner.TuneTo(101);
+                Assert.True(stations.TryTake(out _, 10000));
+                Assert.True(tuner.IsTunaConnected);
+            }
+        }
+
+        [Fact]
         public void NothingTunedDoesNotPlayAndStopNeedsInitialize()
         {
             SpeakerWav.Listen();

@@ -77,7 +77,7 @@ namespace StreamLib.Tuna
 
 		public bool IsTunaConnected
 		{
-			get { return tunaClient != null && tunaClient.IsConnected && retriever.IsConnected; }
+			get { return tunaClient != null && tunaClient.IsConnected && (retriever.Genre < 0 || retriever.IsConnected); }
 		}
 
 		public bool Autoplay
