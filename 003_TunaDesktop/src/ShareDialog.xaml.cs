@@ -457,6 +457,7 @@ namespace TunaDesktop
                     break;
                 default:
                     MailSharePlayerButton.IsChecked = true;
+                    buttonState = ButtonState.Player;
                     break;
             }
 
