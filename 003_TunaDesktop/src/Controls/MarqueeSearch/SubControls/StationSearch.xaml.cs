@@ -36,6 +36,7 @@ namespace TunaDesktop.Controls.MarqueeSearch.SubControls
 					return;
 				}
 				forceSearchMode = value;
+				ShowSearch (value, false);
 			}
 		}
 
