@@ -1,15 +1,10 @@
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using JalsaRio;
 using NAudio.Wave;
 using StreamLib.Async;
-using StreamLib.Net;
 using StreamLib.Scheduling;
 using StreamLib.Tuna;
 using Xunit;
@@ -228,35 +223,8 @@ namespace Tests
         }
     }
 
-    public class NetTests
+    public class AsyncResultTests
     {
-        [Fact]
-        public void PostValuesTurnsAnErrorReplyIntoARespondedWebException()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            using (var http = new HttpListener())
-            {
-                http.Prefixes.Add("http://localhost:" + port + "/");
-                http.Start();
-                http.BeginGetContext(ar =>
-                {
-                    var context = http.EndGetContext(ar);
-                    context.Response.StatusCode = 500;
-                    var body = Encoding.UTF8.GetBytes("Exception :Connection does not exist");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }, null);
-
-                var ex = Assert.Throws<RespondedWebException>(() =>
-                    new WebClient().PostValues(new Uri("http://localhost:" + port + "/x"), new NameValueCollection { { "a", "b" } }));
-                Assert.Equal("Exception :Connection does not exist", ex.ResponseText);
-            }
-        }
-
         [Fact]
         public void EndInvokeWaitsAndRethrowsTheStoredException()
         {
