@@ -15,6 +15,8 @@ namespace Tests
             var path = Path.GetTempFileName();
             var bytes = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
             File.WriteAllBytes(path, bytes);
+            var written = new System.DateTime(2020, 1, 2, 3, 4, 5, System.DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(path, written);
             try
             {
                 var info = FileInformation.Create(path);
@@ -24,6 +26,7 @@ namespace Tests
                 Assert.Equal(1000, info.FileSize);
                 Assert.Equal(128, info.Hash.Length);
                 Assert.Equal(expected, info.Hash);
+                Assert.Equal(written, info.Timestamp);
             }
             finally
             {

@@ -30,6 +30,7 @@ namespace FileTools
             // from FileInfo.
             SHA512 mySHA512 = SHA512.Create();
             string fileHashString = "";
+            using (mySHA512)
             using (FileStream fileStream = File.OpenRead(filePath))
             {
                     fileHashString = mySHA512.ComputeHash(fileStream).ToLowerCaseHexString();
@@ -38,7 +39,7 @@ namespace FileTools
                     Hash = fileHashString, 
                     Name = file.Name,
                     FileSize = file.Length, 
-                    Timestamp = DateTime.UtcNow
+                    Timestamp = file.LastWriteTimeUtc
             };
             return fileInformation;
         }
