@@ -86,9 +86,9 @@ namespace JalsaRio
                     /* Get the frame size (the size of the sample from all channels) */
                     var frameSize = bytesPerSample * channels;
 
-                    // The 4-byte path reads into the caller's array and passes it to Process as
-                    // floats, with position and count given in frames.
-                    if (bytesPerSample == 4)
+                    // The 4-byte stereo path reads into the caller's array and passes it to Process
+                    // as floats, with position and count given in frames.
+                    if (bytesPerSample == 4 && channels == 2)
                     {
                         var read = sourceStream.Read(array, offset, count);
                         var readSamples = read / frameSize;
@@ -152,6 +152,12 @@ namespace JalsaRio
                                     r = l;
                                 }
                             }
+                            else if (bytesPerSample == 4)
+                            {
+                                // Float input other than stereo takes this path too.
+                                l = BitConverter.ToSingle(sourceBuffer, index);
+                                r = channels > 1 ? BitConverter.ToSingle(sourceBuffer, index + bytesPerSample) : l;
+                            }
                             else
                             {
                                 // Reached only when a frame was read and the sample size is
@@ -179,14 +185,22 @@ namespace JalsaRio
                             double r = processingBuffer[i * 2 + 1];
                             if (bytesPerSample == 2)
                             {
-                                // Scale back by 32768. The cast truncates toward zero, so 0.5
-                                // gives 16384.
-                                Array.Copy(BitConverter.GetBytes((Int16)(l * 32768)), 0, array, key, bytesPerSample);
+                                // Scale back by 32768, clipped to the 16-bit range. The cast
+                                // truncates toward zero, so 0.5 gives 16384.
+                                Array.Copy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, l * 32768))), 0, array, key, bytesPerSample);
                                 // For mono output only the left value is written, and the
                                 // duplicated right value is dropped.
                                 if (channels > 1)
                                 {
-                                    Array.Copy(BitConverter.GetBytes((Int16)(r * 32768)), 0, array, key + bytesPerSample, bytesPerSample);
+                                    Array.Copy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, r * 32768))), 0, array, key + bytesPerSample, bytesPerSample);
+                                }
+                            }
+                            else
+                            {
+                                Array.Copy(BitConverter.GetBytes((Single)l), 0, array, key, bytesPerSample);
+                                if (channels > 1)
+                                {
+                                    Array.Copy(BitConverter.GetBytes((Single)r), 0, array, key + bytesPerSample, bytesPerSample);
                                 }
                             }
                         }
