@@ -270,9 +270,13 @@ namespace JalsaRio
 			        stream = new UriStream(url);
 			        disposables.Push(stream);
 		        }
-		        catch (Exception)
+		        catch (Exception e)
 		        {
 			        CleanUp();
+			        ChangeState(new StoppedState(this));
+			        var handler = PlaybackFailed;
+			        if (handler != null)
+				        handler(this, new ExceptionEventArgs(e));
 			        return;
 		        }
 	        }
@@ -464,7 +468,8 @@ namespace JalsaRio
 
         /// <summary>
         /// disposed is set first so that background callbacks checking it return early. Unhooking
-        /// OnPlaybackStopped keeps a later device stop from raising events.
+        /// OnPlaybackStopped keeps a later device stop from raising events. A playing output is
+        /// stopped before the streams it reads are disposed.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -479,6 +484,8 @@ namespace JalsaRio
                 if (waveOut != null)
                 {
 	                waveOut.PlaybackStopped -= OnPlaybackStopped;
+	                if (IsPlaying)
+		                waveOut.Stop();
                 }
 
                 CleanUp();

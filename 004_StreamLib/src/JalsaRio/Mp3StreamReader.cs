@@ -216,10 +216,11 @@ namespace JalsaRio
 						// This can happen on a badly encoded frame.  Ignore it and 
 						// try the next
 						decompressCount++;
-						// After five undecodable frames within one call, Read returns 0.
+						// After five undecodable frames within one call, Read returns what it has
+						// decoded so far, 0 if nothing.
 						if (decompressCount >= 5)
 						{
-							return 0;
+							return bytesRead;
 						}
 						continue;
 					}

@@ -314,6 +314,7 @@ namespace JalsaRio
 					if (us != null)
 					{
 						us.Reconnect -= OnStreamReconnect;
+						us.Disconnect -= OnStreamDisconnect;
 					}
 				}
 			}

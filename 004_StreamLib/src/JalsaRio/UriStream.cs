@@ -100,6 +100,9 @@ namespace JalsaRio
                     throw new Exception("Could not get response stream");
                 }
                 this.stream = resultstream;
+                // A Dispose during the request found nothing to close yet.
+                if (disposed)
+                    resultstream.Close();
         }
 
         public Stream GetStream()
