@@ -453,6 +453,7 @@ namespace StreamLib.Mp3
 
                         scheduler.CancelAll();
                         scheduler.Dispose();
+                        audioSettings.Changed -= OnAudioSettingsChanged;
                     }
 
                     waveOut.Dispose();

@@ -23,8 +23,9 @@ namespace StreamLib.NAudio
             this.waveFormat = waveFormat;
             playbackState = PlaybackState.Stopped;
             realOutput.Init(this);
-            // Restarts the device whenever it reports that it stopped, so it keeps pulling.
-            realOutput.PlaybackStopped += (_, __) => realOutput.Play();
+            // Restarts the device whenever it reports that it stopped, so it keeps pulling, until
+            // this output is disposed.
+            realOutput.PlaybackStopped += (_, __) => { if (!disposed) realOutput.Play(); };
             realOutput.Play();
         }
 

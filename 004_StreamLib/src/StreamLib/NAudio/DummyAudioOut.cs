@@ -36,6 +36,7 @@ namespace StreamLib.NAudio
         {
             playbackState = PlaybackState.Playing;
             stopwatch = Stopwatch.StartNew();
+            lastFetch = TimeSpan.Zero;
             // Fires every 200 ms on a thread-pool thread. Each tick reads as many bytes as the
             // elapsed time covers, so a late tick reads more.
             timer = new Timer(_ => GetData(), null, FETCH_PERIOD, FETCH_PERIOD);
@@ -44,7 +45,8 @@ namespace StreamLib.NAudio
         public void Stop()
         {
             playbackState = PlaybackState.Stopped;
-            timer.Dispose();
+            if (timer != null)
+                timer.Dispose();
             var h = PlaybackStopped;
             if (h != null)
                 h(this, EventArgs.Empty);
