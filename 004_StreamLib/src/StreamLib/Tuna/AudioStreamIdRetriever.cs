@@ -92,10 +92,12 @@ namespace StreamLib.Tuna
             {
                 downloader.FetchString(uri, (data, exception) =>
                     {                        
+                        // An answer or retry for a genre or index that has since changed is dropped.
+                        if (url != String.Format(serviceUrlTemplate, Genre, randomSequence.Current)) return;
                         if (exception != null)
                         {
                             // On any download failure the same request is retried every 5 seconds,
-                            // with no limit, until one succeeds.
+                            // with no limit, until one succeeds or the genre or index changes.
                             scheduler.In(5000, go);
                             IsConnected = false;
                             return;

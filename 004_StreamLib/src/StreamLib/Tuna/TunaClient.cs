@@ -138,9 +138,7 @@ namespace StreamLib.Tuna
 
             var uriBuilder = new UriBuilder(serverUri);
             uriBuilder.Host = String.Format("send.{0}", uriBuilder.Host);
-            uriBuilder.Query = String.Format("connectionId={0}&roomId=" + roomId, this.connectionId);
             uriBuilder.Path = "/backpassage/changeroom.ashx";
-            var uri = uriBuilder.Uri;
 
             // Declared first so the lambda can schedule itself again.
             Action go = null;
@@ -150,7 +148,10 @@ namespace StreamLib.Tuna
 
             go = () =>
                 {
-                    this.downloader.FetchString(uri,
+                    // Each try takes the connection id of that moment, so a retry uses the id that
+                    // a reconnect or the first handshake has brought since.
+                    uriBuilder.Query = String.Format("connectionId={0}&roomId=" + roomId, this.connectionId);
+                    this.downloader.FetchString(uriBuilder.Uri,
                                                 (data, exception) =>
                                                     {
                                                         if (exception != null)
@@ -158,11 +159,11 @@ namespace StreamLib.Tuna
                                                             logger.WarnException(
                                                                 "ChangeRoomInternal FetchString exception ", exception);
                                                             IsConnected = false;
-                                                            if (!this.disposed)
+                                                            // A change to a room that has since been left is not
+                                                            // tried again.
+                                                            if (!this.disposed && this.roomId == roomId)
                                                             {
                                                                 logger.Info("going again");
-                                                                // A retry reuses the same uri, including the
-                                                                // connection id taken when the room change began.
                                                                 this.scheduler.In(RETRY_PERIOD, go);
                                                                 return;
                                                             }
@@ -259,16 +260,17 @@ namespace StreamLib.Tuna
 
                                                              IsConnected = true;
 
-                                                             // The response holds one XML element per line. A
-                                                             // line that is not a whole element makes
-                                                             // XElement.Parse throw.
+                                                             // The response holds one XML element per line.
                                                              using (var responseReader = new StringReader(data))
                                                              {
                                                                  string line;
 
                                                                  while ((line = responseReader.ReadLine()) != null)
                                                                  {
-                                                                     var xElement = XElement.Parse(line);
+                                                                     XElement xElement;
+                                                                     // A line that is not a whole element is skipped.
+                                                                     try { xElement = XElement.Parse(line); }
+                                                                     catch (System.Xml.XmlException) { continue; }
                                                                      var elementName = xElement.Name.LocalName;
 
                                                                      switch (elementName)
