@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using JalsaRio;
+using NAudio.Wave;
+using StreamLib.Effects;
 using StreamLib.Mp3;
 using StreamLib.Tuna;
 using Xunit;
@@ -55,7 +59,27 @@ namespace Tests
                 player.PlaybackFailed += (s, e) => failed.Set();
                 player.Play(server.Root + "StationSearch/GetStationsForName?name=a");
                 Assert.True(failed.Wait(5000));
+
+                // So does an address that cannot be parsed, and the player is then not playing.
+                failed.Reset();
+                player.Play("no address");
+                Assert.True(failed.Wait(5000));
+                Assert.False(player.IsPlaying);
             }
+        }
+
+        [Fact]
+        public void DisposingAPlayingStreamPlayerStopsItsOutputFirst()
+        {
+            var output = new StateOnlyWavePlayer();
+            var playing = new ManualResetEventSlim();
+            var player = new Mp3StreamPlayer(new AudioSettings(), new EffectsSettings(), output);
+            player.StateChange += (old, state) => { if (state is Mp3StreamPlayer.PlayingState) playing.Set(); };
+            player.Play(server.StreamUrl(103));
+            Assert.True(playing.Wait(10000));
+
+            player.Dispose();
+            Assert.Equal(PlaybackState.Stopped, output.PlaybackState);
         }
     }
 
@@ -91,6 +115,65 @@ namespace Tests
             client.ChangeRoom(105);
             Assert.True(streams.TryTake(out second, 10000));
             Assert.Equal(server.StreamUrl(105), second.StreamUrl);
+        }
+
+        [Fact]
+        public void ARoomAskedForBeforeTheConnectionHasAnIdIsJoinedOnceItHasOne()
+        {
+            var streams = new BlockingCollection<StreamInfo>();
+            using (var client = new TunaClient(new Uri(server.Root)))
+            {
+                client.Streams += s => streams.Add(s.First());
+                client.ChangeRoom(101);
+                client.ChangeRoom(105);
+
+                StreamInfo stream;
+                while (streams.TryTake(out stream, 15000) && stream.StreamUrl != server.StreamUrl(105))
+                {
+                }
+                Assert.Equal(server.StreamUrl(105), stream?.StreamUrl);
+            }
+        }
+
+        [Fact]
+        public void ALineThatIsNotAWholeElementIsSkipped()
+        {
+            // A back channel whose every answer has a broken line between two good ones.
+            var listener = new TcpListener(IPAddress.IPv6Any, 0);
+            listener.Server.DualMode = true;
+            listener.Start();
+            new Thread(() =>
+            {
+                var body = "<connectionId>c1</connectionId>\n<song artistName=\n<streams><stream streamUrl=\"u\" streamName=\"After\" bitrate=\"128\"/></streams>\n";
+                try
+                {
+                    while (true)
+                        using (var connection = listener.AcceptTcpClient())
+                        using (var reader = new StreamReader(connection.GetStream()))
+                        using (var writer = new StreamWriter(connection.GetStream()))
+                        {
+                            while (!string.IsNullOrEmpty(reader.ReadLine()))
+                            {
+                            }
+                            writer.Write("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                        }
+                }
+                catch (Exception)
+                {
+                    // The listener was stopped.
+                }
+            }) { IsBackground = true }.Start();
+
+            var streams = new BlockingCollection<StreamInfo>();
+            using (var client = new TunaClient(new Uri("http://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/")))
+            {
+                client.Streams += s => streams.Add(s.First());
+                client.ChangeRoom(101);
+                StreamInfo stream;
+                Assert.True(streams.TryTake(out stream, 10000));
+                Assert.Equal("After", stream.StreamName);
+            }
+            listener.Stop();
         }
 
         [Fact]
@@ -167,16 +250,20 @@ namespace Tests
             try
             {
                 var retriever = new AudioStreamIdRetriever();
-                var fetched = new ManualResetEventSlim();
-                retriever.PropertyChanged += (s, e) => fetched.Set();
+                var lists = new BlockingCollection<int[]>();
+                retriever.PropertyChanged += (s, e) => lists.Add(retriever.AudiostreamIds.ToArray());
                 retriever.Genre = 10;
                 Thread.Sleep(1000);
                 Assert.False(retriever.IsConnected);
 
+                // The genre chosen while the first one is being retried is the one whose list comes.
+                retriever.Genre = 178;
                 using (new StationServerProcess(port))
                 {
-                    Assert.True(fetched.Wait(10000));
+                    int[] ids;
+                    Assert.True(lists.TryTake(out ids, 10000));
                     Assert.True(retriever.IsConnected);
+                    Assert.Equal(new[] { 105, 106 }, ids.OrderBy(i => i));
                 }
             }
             finally

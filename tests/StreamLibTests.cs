@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using JalsaRio;
 using NAudio.Wave;
 using StreamLib.Async;
+using StreamLib.NAudio;
 using StreamLib.Scheduling;
 using StreamLib.Tuna;
 using Xunit;
@@ -27,6 +30,7 @@ namespace Tests
         }
 
         public int Reads { get; private set; }
+        public int SmallestCount { get; private set; } = int.MaxValue;
         public override WaveFormat WaveFormat { get { return format; } }
         public override long Length { get { return bytes.Length; } }
         public override long Position { get { return bytes.Position; } set { bytes.Position = value; } }
@@ -34,7 +38,8 @@ namespace Tests
         public override int Read(byte[] buffer, int offset, int count)
         {
             Reads++;
-            return bytes.Read(buffer, offset, count);
+            SmallestCount = Math.Min(SmallestCount, count);
+            return count < 0 ? 0 : bytes.Read(buffer, offset, count);
         }
 
         public static BytesWaveStream Pcm16(params short[] samples)
@@ -44,17 +49,27 @@ namespace Tests
 
         public static BytesWaveStream Float(params float[] samples)
         {
-            return new BytesWaveStream(WaveFormat.CreateIeeeFloatWaveFormat(44100, 2),
+            return Float(2, samples);
+        }
+
+        public static BytesWaveStream Float(int channels, params float[] samples)
+        {
+            return new BytesWaveStream(WaveFormat.CreateIeeeFloatWaveFormat(44100, channels),
                 samples.SelectMany(BitConverter.GetBytes).ToArray());
         }
     }
 
     /// <summary>
-    /// Halves every sample; returns 0 once told to end.
+    /// Scales every sample (halves it unless told otherwise); returns 0 once told to end.
     /// </summary>
-    internal class HalvingStream : FxStream
+    internal class ScalingStream : FxStream
     {
-        public HalvingStream(WaveStream source) : base(source) { }
+        private readonly float factor;
+
+        public ScalingStream(WaveStream source, float factor = 0.5f) : base(source)
+        {
+            this.factor = factor;
+        }
 
         public bool End { get; set; }
 
@@ -62,8 +77,28 @@ namespace Tests
         {
             if (End) return 0;
             for (var i = position * 2; i < (position + sampleCount) * 2; i++)
-                buffer[i] *= 0.5f;
+                buffer[i] *= factor;
             return sampleCount;
+        }
+    }
+
+    /// <summary>
+    /// An output device that only keeps the state it is put in.
+    /// </summary>
+    internal class StateOnlyWavePlayer : IWavePlayer
+    {
+        public PlaybackState PlaybackState { get; private set; }
+        public float Volume { get; set; }
+        public event EventHandler PlaybackStopped;
+        public void Init(IWaveProvider waveProvider) { }
+        public void Play() { PlaybackState = PlaybackState.Playing; }
+        public void Pause() { }
+        public void Dispose() { }
+
+        public void Stop()
+        {
+            PlaybackState = PlaybackState.Stopped;
+            PlaybackStopped?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -92,7 +127,7 @@ namespace Tests
         [Fact]
         public void SixteenBitSamplesAreProcessedAndWrittenAtTheCallersOffset()
         {
-            var fx = new HalvingStream(BytesWaveStream.Pcm16(16384, -16384, 8192, 2));
+            var fx = new ScalingStream(BytesWaveStream.Pcm16(16384, -16384, 8192, 2));
             var buffer = new byte[12];
 
             var read = fx.Read(buffer, 4, 8);
@@ -101,12 +136,17 @@ namespace Tests
             Assert.Equal(new byte[4], buffer.Take(4).ToArray());
             Assert.Equal(new short[] { 8192, -8192, 4096, 1 },
                 Enumerable.Range(0, 4).Select(i => BitConverter.ToInt16(buffer, 4 + i * 2)).ToArray());
+
+            // Past full scale the samples clip instead of wrapping round.
+            fx = new ScalingStream(BytesWaveStream.Pcm16(30000, -30000), 2f);
+            fx.Read(buffer, 0, 4);
+            Assert.Equal(new short[] { 32767, -32768 }, new[] { BitConverter.ToInt16(buffer, 0), BitConverter.ToInt16(buffer, 2) });
         }
 
         [Fact]
         public void FloatSamplesAreProcessedInPlace()
         {
-            var fx = new HalvingStream(BytesWaveStream.Float(0.5f, -1f, 0.25f, 1f));
+            var fx = new ScalingStream(BytesWaveStream.Float(0.5f, -1f, 0.25f, 1f));
             var buffer = new byte[24];
 
             var read = fx.Read(buffer, 8, 16);
@@ -114,12 +154,19 @@ namespace Tests
             Assert.Equal(16, read);
             Assert.Equal(new[] { 0f, 0f, 0.25f, -0.5f, 0.125f, 0.5f },
                 Enumerable.Range(0, 6).Select(i => BitConverter.ToSingle(buffer, i * 4)).ToArray());
+
+            // Mono floats are processed as left/right pairs like mono 16-bit samples.
+            fx = new ScalingStream(BytesWaveStream.Float(1, 0.5f, -1f, 0.25f));
+            buffer = new byte[40];
+            Assert.Equal(12, fx.Read(buffer, 4, 12));
+            Assert.Equal(new[] { 0f, 0.25f, -0.5f, 0.125f, 0f },
+                Enumerable.Range(0, 5).Select(i => BitConverter.ToSingle(buffer, i * 4)).ToArray());
         }
 
         [Fact]
         public void DisabledPassesTheSourceThrough()
         {
-            var fx = new HalvingStream(BytesWaveStream.Pcm16(16384, -16384)) { Enabled = false };
+            var fx = new ScalingStream(BytesWaveStream.Pcm16(16384, -16384)) { Enabled = false };
             var buffer = new byte[4];
 
             fx.Read(buffer, 0, 4);
@@ -131,7 +178,7 @@ namespace Tests
         public void AProcessThatReturnsZeroEndsTheStream()
         {
             var source = BytesWaveStream.Pcm16(1, 2, 3, 4, 5, 6, 7, 8);
-            var fx = new HalvingStream(source) { End = true };
+            var fx = new ScalingStream(source) { End = true };
 
             Assert.Equal(0, fx.Read(new byte[4], 0, 4));
             Assert.Equal(0, fx.Read(new byte[4], 0, 4));
@@ -156,6 +203,53 @@ namespace Tests
                 Assert.True(reads < 10, "the fade out never ended");
             }
             Assert.Equal(0, read);
+        }
+    }
+
+    public class Mp3StreamReaderTests
+    {
+        [Fact]
+        public void UndecodableFramesAfterADecodedOneKeepWhatWasDecoded()
+        {
+            // A silent 128 kbit/s 44.1 kHz frame, five frames of another sample rate, then more silence.
+            Func<uint, int, IEnumerable<byte>> frame = (header, size) => BitConverter.GetBytes(header).Reverse().Concat(new byte[size - 4]);
+            var bytes = frame(0xFFFB9064, 417)
+                .Concat(Enumerable.Range(0, 5).SelectMany(_ => frame(0xFFFB9464, 384)))
+                .Concat(Enumerable.Range(0, 40).SelectMany(_ => frame(0xFFFB9064, 417))).ToArray();
+            var reader = new Mp3StreamReader(new MemoryStream(bytes));
+            var ready = new BlockingCollection<Exception>();
+            reader.Start(e => ready.Add(e ?? new Exception("none")), () => { }, () => { });
+
+            Exception error;
+            Assert.True(ready.TryTake(out error, 10000));
+            Assert.Equal("none", error.Message);
+            Assert.Equal(1152 * 4, reader.Read(new byte[1152 * 8], 0, 1152 * 8));
+        }
+    }
+
+    public class OutputTests
+    {
+        [Fact]
+        public void DisposingTheConstantOutputLeavesTheDeviceStopped()
+        {
+            var device = new StateOnlyWavePlayer();
+            new ConstantOut(device, WaveFormat.CreateIeeeFloatWaveFormat(44100, 2)).Dispose();
+            Assert.Equal(PlaybackState.Stopped, device.PlaybackState);
+        }
+
+        [Fact]
+        public void ADummyOutputPlayedAgainAfterAStopNeverAsksForANegativeCount()
+        {
+            var source = BytesWaveStream.Pcm16(new short[44100 * 4]);
+            var output = new DummyAudioOut();
+            output.Init(source);
+            output.Play();
+            Thread.Sleep(700);
+            output.Stop();
+            output.Play();
+            Thread.Sleep(400);
+            output.Stop();
+            Assert.InRange(source.SmallestCount, 0, int.MaxValue);
         }
     }
 
