@@ -56,7 +56,10 @@ namespace TunaDesktop.Versioning
                 XDocument offlineDoc = null;
 
                 if (offlinePath != null && File.Exists(offlinePath))
-                    offlineDoc = XDocument.Load(offlinePath);
+                {
+                    try { offlineDoc = XDocument.Load(offlinePath); }
+                    catch { callback(false, 0); return; }
+                }
 
                 var onlineFile = FileInformation.FromXml(onlineDoc);
                 if (onlineFile == null) { callback(false, 0); return; }
@@ -75,6 +78,7 @@ namespace TunaDesktop.Versioning
                 }
 
                 FileInformation offlineFile = FileInformation.FromXml(offlineDoc);
+                if (offlineFile == null) { callback(false, 0); return; }
 
                 // A positive online UpdatePriority or force skips the throttle. Otherwise more
                 // than 3 days must have passed since the last recorded check.
