@@ -293,8 +293,8 @@ namespace TunaDesktop
         }
 
         /// <summary>
-        /// Caps the tweet at MAX_CHARACTERS by deleting the character just before the caret, which
-        /// is normally the one just typed. For example, typing a 141st character with the caret at
+        /// Caps the tweet at MAX_CHARACTERS by deleting the excess just before the caret, which
+        /// is normally the text just typed. For example, typing a 141st character with the caret at
         /// 141 gives index 140, so the character at position 140 is removed and the caret stays at
         /// 140.
         /// </summary>
@@ -306,8 +306,8 @@ namespace TunaDesktop
             var length = text.Length;
             if (length > MAX_CHARACTERS)
             {
-                index--;
-                text = text.Remove(index, 1);
+                index -= length - MAX_CHARACTERS;
+                text = text.Remove(index, length - MAX_CHARACTERS);
             }
 
             // Assigning Text moves the caret, so SelectionStart is read before this and restored
