@@ -248,7 +248,7 @@ namespace TunaDesktop.WindowsInterop {
                 if (hidden && userWantsMessages) {
                     // Limit the amount of chars for ballon tip
                     _notifyIcon.BalloonTipText = TrimString(message, 30);
-                    _notifyIcon.BalloonTipTitle = TrimString(title, 24);
+                    _notifyIcon.BalloonTipTitle = TrimString(title ?? string.Empty, 24);
 
                     _notifyIcon.BalloonTipIcon = WinForms.ToolTipIcon.None;
                     // The OS applies its own minimum and maximum timeout, so the balloon is not
