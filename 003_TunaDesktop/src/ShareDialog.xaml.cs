@@ -71,8 +71,8 @@ namespace TunaDesktop
             var webClient = new WebClient();
 
             // The mail templates arrive asynchronously. Until both parse, the templates stay null
-            // and UpdateMailMessage disables the mail panel. The client is disposed here because
-            // this callback is the last use of it.
+            // and UpdateMailMessage disables the mail panel; an open mail panel is refreshed when
+            // they arrive. The client is disposed here because this callback is the last use of it.
             webClient.UploadStringCompleted += (s, e) =>
                                                    {
                                                        if (e.Error == null)
@@ -88,6 +88,7 @@ namespace TunaDesktop
                                                            {
                                                                AlertWindow.Alert("Error: Could not parse email templates");
                                                            }
+                                                           if (panelState == PanelState.Mail) UpdateMailMessage();
                                                        }
                                                        else
                                                        {
@@ -494,9 +495,9 @@ namespace TunaDesktop
                     throw new Exception();
             }
 
-            // While a template is missing, the mail controls are disabled. Checking IsEnabled
-            // means the alert appears only the first time, not on every keystroke in the name
-            // field.
+            // While a template is missing, the mail controls are disabled, and re-enabled once it
+            // is there. Checking IsEnabled means the alert appears only the first time, not on
+            // every keystroke in the name field.
             if(prefs == null)
             {
                 if (MailControls.IsEnabled)
@@ -508,6 +509,9 @@ namespace TunaDesktop
                 }
                 return;
             }
+            MailControls.IsEnabled = true;
+            MailSendButton.Opacity = 1.0;
+            MailButtons.Opacity = 1.0;
 
             // The station URL is built for both templates but only used where the body contains
             // {$slink$}.
