@@ -357,10 +357,12 @@ namespace TunaDesktop
             panelState = PanelState.Facebook;
             SyncState("facebook");
 
-            // Only Player and Station have Facebook equivalents.
+            // Only Player and Station have Facebook equivalents; Track falls back to Player.
             switch (buttonState)
             {
                 case ButtonState.Player:
+                default:
+                    buttonState = ButtonState.Player;
                     FacebookSharePlayerButton.IsChecked = true;
                     ScrapeMetaAsFacebookCrawler(new Uri(webRoot + "OnlineRadioPlayer/Intro"));
                     break;
