@@ -15,13 +15,13 @@ namespace TunaDesktop.Controls
         }
 
         /// <summary>
-        /// Reads and writes the base TextBlock.TextProperty, which is what renders and what
-        /// SetTracking measures.
+        /// Reads the base TextBlock.TextProperty, which is what renders and what SetTracking
+        /// measures. Writes go through this class's TextProperty, whose callback copies them there.
         /// </summary>
         public new string Text
         {
             get { return (string) GetValue(TextBlock.TextProperty); }
-            set { SetValue(TextBlock.TextProperty, value); }
+            set { SetValue(TextProperty, value); }
         }
 
         private static void TextPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
@@ -29,7 +29,7 @@ namespace TunaDesktop.Controls
             var txt = o as TextBlock2;
             if (txt == null) return;
             // Copy into the base text first so SetTracking sees the new length.
-            txt.Text = (string)e.NewValue;
+            txt.SetValue(TextBlock.TextProperty, e.NewValue);
             txt.SetTracking(txt.Tracking);
         }
 
