@@ -129,9 +129,9 @@ namespace TunaDesktop.Dialogs
             {
                 if (Visibility == Visibility.Visible)
                 {
+                    SyncControlsWithCurrentSettings(audioSettings, effectsSettings);
                     saveButton.IsEnabled = false;
                     saved = true;
-                    SyncControlsWithCurrentSettings(audioSettings, effectsSettings);
                 }
                 else if (!saved)
                 {
