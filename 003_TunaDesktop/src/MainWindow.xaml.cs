@@ -233,7 +233,7 @@ namespace TunaDesktop
                                                                             }
 
                                                                             tuner.SetGenre(genre, false);
-                                                                            EnableBrowseGenre(true);
+                                                                            EnableBrowseGenre(genre > 0);
                                                                         }
                                                                     };
                            };
