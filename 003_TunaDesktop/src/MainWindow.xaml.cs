@@ -583,7 +583,7 @@ namespace TunaDesktop
                                 // restart browsing.
                                 tuner.SetGenreNoNotify(presetInfo.GenreId);
 
-                                EnableBrowseGenre(true);
+                                EnableBrowseGenre(presetInfo.GenreId > 0);
                             }
                         }
                     }
