@@ -223,9 +223,9 @@ namespace TunaDesktop.WindowsInterop {
             // --------------------------------------------------------------
             void HandleNotifyBalloonClicked(object sender, EventArgs e) {
                 WinForms.MouseEventArgs me = e as WinForms.MouseEventArgs;
-                // Only MouseEventArgs carrying the left button restore the window. Any other event
-                // args are ignored.
-                if (me != null && me.Button == WinForms.MouseButtons.Left) {
+                // NotifyIcon raises this with plain EventArgs, which restore the window. Mouse args
+                // restore it only for the left button.
+                if (me == null || me.Button == WinForms.MouseButtons.Left) {
                     _window.WindowState = WindowState.Normal;
                 }
             }
