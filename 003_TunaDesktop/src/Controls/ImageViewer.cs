@@ -126,7 +126,7 @@ namespace TunaDesktop.Controls
             Action<BitmapImage> handler = null;
             handler = src =>
             {
-                if (ReplaceSmallImage(src, handler)) { return; }
+                if (ReplaceSmallImage(src, handler)) { sources.Remove(src); return; }
                 EventHandler animationCompleteHandler = null;
                 animationCompleteHandler = (sender1, e1) =>
                 {
