@@ -666,6 +666,7 @@ namespace TunaDesktop
                                                                                                   sendStatus);
                                                                                           });
                                                        }
+                                                       webClient.Dispose();
                                                    };
             webClient.UploadValuesAsync(new Uri(webRoot + "OnlineRadioPlayer/DesktopPlayerEmail"), "POST", postNameValues);
         }
