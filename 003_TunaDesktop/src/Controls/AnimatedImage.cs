@@ -36,7 +36,7 @@ namespace TunaDesktop.Controls
             remove { showAnimation.Completed -= value; }
         }
 
-        public event EventHandler FadAnimationComplete
+        public event EventHandler FadeAnimationComplete
         {
             add { fadeAnimation.Completed += value; }
             remove { fadeAnimation.Completed -= value; }

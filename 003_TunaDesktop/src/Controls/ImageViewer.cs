@@ -132,7 +132,7 @@ namespace TunaDesktop.Controls
                 {
                     // Unsubscribes first so the handler runs once per swap, even though the
                     // control keeps raising the event for later fades.
-                    AnimImage.FadAnimationComplete -= animationCompleteHandler;
+                    AnimImage.FadeAnimationComplete -= animationCompleteHandler;
                     sources.Remove(src);
                     // Song info is committed only when the new picture is shown, so clicks during
                     // the fade still open the previous song's page.
@@ -143,7 +143,7 @@ namespace TunaDesktop.Controls
                     AnimImage.StartShowAnimation();
                 };
 
-                AnimImage.FadAnimationComplete += animationCompleteHandler;
+                AnimImage.FadeAnimationComplete += animationCompleteHandler;
                 AnimImage.StartFadeAnimation();
             };
             DownloadImage(uri, handler);
