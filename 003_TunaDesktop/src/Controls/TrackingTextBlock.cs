@@ -5,9 +5,9 @@ using System.Windows.Media;
 
 namespace TunaDesktop.Controls
 {
-    class TextBlock2 : TextBlock
+    class TrackingTextBlock : TextBlock
     {
-        public static readonly DependencyProperty TrackingProperty = DependencyProperty.Register("Tracking", typeof(double), typeof(TextBlock2), new UIPropertyMetadata(0.0, TrackingPropertyChanged));
+        public static readonly DependencyProperty TrackingProperty = DependencyProperty.Register("Tracking", typeof(double), typeof(TrackingTextBlock), new UIPropertyMetadata(0.0, TrackingPropertyChanged));
         public double Tracking
         {
             get { return (double)GetValue(TrackingProperty); }
@@ -26,7 +26,7 @@ namespace TunaDesktop.Controls
 
         private static void TextPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            var txt = o as TextBlock2;
+            var txt = o as TrackingTextBlock;
             if (txt == null) return;
             // Copy into the base text first so SetTracking sees the new length.
             txt.SetValue(TextBlock.TextProperty, e.NewValue);
@@ -35,13 +35,13 @@ namespace TunaDesktop.Controls
 
         private static void TrackingPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            var txt = o as TextBlock2;
+            var txt = o as TrackingTextBlock;
             // With no text there is nothing to space; the text callback applies tracking later.
             if (txt == null || string.IsNullOrEmpty(txt.Text)) return;
             txt.SetTracking((double)e.NewValue);
         }
 
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof (string), typeof (TextBlock2),
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof (string), typeof (TrackingTextBlock),
             new UIPropertyMetadata("", TextPropertyChanged));
 
         private TranslateTransform _Tracking = new TranslateTransform();
