@@ -26,7 +26,7 @@ namespace JalsaRio {
 
         };
 
-        private const int MP3_DECODED_FRAME_SIZE = 1152;
+        internal const int MP3_DECODED_FRAME_SIZE = 1152;
         
         private static readonly int[,] samplesPerFrame = new int[,] { { 384, 1152, 1152 }, { 384, 1152, 576 } };
 
@@ -46,35 +46,35 @@ namespace JalsaRio {
         }
 
         public static int getFrameSync(int headerBits) {
-            return (int)(headerBits >> 21) & 2047;
+            return (headerBits >> 21) & 2047;
         }
 
         public static int getVersionIndex(int headerBits) {
-            return (int)(headerBits >> 19) & 3;
+            return (headerBits >> 19) & 3;
         }
 
         public static int getLayerIndex(int headerBits) {
-            return (int)(headerBits >> 17) & 3;
+            return (headerBits >> 17) & 3;
         }
 
         public static int getBitRateIndex(int headerBits) {
-            return (int)(headerBits >> 12) & 15;
+            return (headerBits >> 12) & 15;
         }
 
         public static int getFrequencyIndex(int headerBits) {
-            return (int)(headerBits >> 10) & 3;
+            return (headerBits >> 10) & 3;
         }
 
         public static int getPaddingBit(int headerBits) {
-            return (int)(headerBits >> 9) & 1;
+            return (headerBits >> 9) & 1;
         }
 
         public static int getModeIndex(int headerBits) {
-            return (int)(headerBits >> 6) & 3;
+            return (headerBits >> 6) & 3;
         }
 
         public static int getEmphasisIndex(int headerBits) {
-            return (int)headerBits & 3;
+            return headerBits & 3;
         }
 
         /// <summary>
@@ -90,16 +90,16 @@ namespace JalsaRio {
             }
         }
 
-        public static double getMpegVersion(int headerBytes) {
-            int index = getVersionIndex(headerBytes);
+        public static double getMpegVersion(int headerBits) {
+            int index = getVersionIndex(headerBits);
 
             return versions[index];
         }
 
-        public static int getSampleRate(int headerBytes) {
-            int frequencyIndex = getFrequencyIndex(headerBytes);
+        public static int getSampleRate(int headerBits) {
+            int frequencyIndex = getFrequencyIndex(headerBits);
             int sampleRate = samplingRates[frequencyIndex];
-            double mpegVersion = getMpegVersion(headerBytes);
+            double mpegVersion = getMpegVersion(headerBits);
             // MPEG-2 halves and MPEG-2.5 quarters the base rate, e.g. index 0 under MPEG-2 gives
             // 44100 / 2 = 22050.
             int divisionRate = mpegVersion == 2.0 ? 2 : mpegVersion == 2.5 ? 4 : 1;
@@ -109,30 +109,26 @@ namespace JalsaRio {
             return sampleRate;
         }
 
-        public static int getBitRate(int headerBytes) {
-            double mpegVersion = getMpegVersion(headerBytes); ;
-            int bitRateIndex = getBitRateIndex(headerBytes);
+        public static int getBitRate(int headerBits) {
+            double mpegVersion = getMpegVersion(headerBits); ;
+            int bitRateIndex = getBitRateIndex(headerBits);
 
             // Picks the first half of the table for MPEG-1 and the second half otherwise, e.g.
             // MPEG-2 with index 8 gives bitRates[16 + 8] = 64, so 64000 bit/s.
             int index = (mpegVersion == 1 ? 0 : 1) * bitRates.Length / 2; // integer division
 
-            int bitRate = bitRates[index + bitRateIndex] * 1000;
-
-            return bitRate;
+            return bitRates[index + bitRateIndex] * 1000;
         }
 
-        public static int getFrameSize(int headerBytes) {
-            int paddingBit = getPaddingBit(headerBytes);
-            int mode = getModeIndex(headerBytes);
-            double sampleRate = getSampleRate(headerBytes);
-            double mpegVersion = getMpegVersion(headerBytes);
-            int bitRate = getBitRate(headerBytes);
+        public static int getFrameSize(int headerBits) {
+            int paddingBit = getPaddingBit(headerBits);
+            int mode = getModeIndex(headerBits);
+            double sampleRate = getSampleRate(headerBits);
+            double mpegVersion = getMpegVersion(headerBits);
+            int bitRate = getBitRate(headerBits);
             // For example, MPEG-1 at 128000 bit/s and 44100 Hz with padding gives (int)(144 *
             // 128000 / 44100) + 1 = 417 + 1 = 418 bytes.
-            int frameSize = ((int)((mpegVersion == 1 ? 144 : 72) * bitRate / sampleRate)) + paddingBit;
-
-            return frameSize;
+            return ((int)((mpegVersion == 1 ? 144 : 72) * bitRate / sampleRate)) + paddingBit;
         }
 
         public static int getSamplesInFrame(int headerBits) {

@@ -99,19 +99,19 @@ namespace JalsaRio
 
 				// The first frame is kept in firstFrame so that Read still decodes it. Its header
 				// fixes sample rate, channels and frame size for the whole stream.
-				var hdr = (StreamingMp3Frame)frameFactory.GetNext();
-				if (hdr == null)
+				var frame = (StreamingMp3Frame)frameFactory.GetNext();
+				if (frame == null)
 				{
 					// probably at end-of-stream
 					return false;
 				}
 
 
-				firstFrame = hdr;
-				var sampleRate = MP3Header.getSampleRate(hdr.HeaderBits);
-				var channelCount = MP3Header.getNumChannels(hdr.HeaderBits);
-				var frameLength = MP3Header.getFrameSize(hdr.HeaderBits);
-				var bitRate = MP3Header.getBitRate(hdr.HeaderBits);
+				firstFrame = frame;
+				var sampleRate = MP3Header.getSampleRate(frame.HeaderBits);
+				var channelCount = MP3Header.getNumChannels(frame.HeaderBits);
+				var frameLength = MP3Header.getFrameSize(frame.HeaderBits);
+				var bitRate = MP3Header.getBitRate(frame.HeaderBits);
 				var mp3Format = new Mp3WaveFormat(sampleRate, channelCount, frameLength, bitRate);
 
 				decompressor = new AcmMp3FrameDecompressor(mp3Format);
@@ -120,7 +120,7 @@ namespace JalsaRio
 				                    decompressor.OutputFormat.Channels;
 				// An MP3 frame holds up to 1152 samples per channel, and the buffer holds two
 				// frames' worth. For 16-bit stereo that is 1152 × 4 × 2 = 9216 bytes.
-				decompressBuffer = new byte[1152 * decompressLen * 2];
+				decompressBuffer = new byte[MP3Header.MP3_DECODED_FRAME_SIZE * decompressLen * 2];
 				waveFormat = decompressor.OutputFormat;
 
 				return true;
@@ -172,7 +172,7 @@ namespace JalsaRio
 					bytesRead += toCopy;
 					offset += toCopy;
 				}
-				int decompressCount = 0;
+				int failedDecompressCount = 0;
 				while (bytesRead < numBytes)
 				{
 					var frame = firstFrame ?? frameFactory.GetNext();
@@ -215,10 +215,10 @@ namespace JalsaRio
 					{
 						// This can happen on a badly encoded frame.  Ignore it and 
 						// try the next
-						decompressCount++;
+						failedDecompressCount++;
 						// After five undecodable frames within one call, Read returns what it has
 						// decoded so far, 0 if nothing.
-						if (decompressCount >= 5)
+						if (failedDecompressCount >= 5)
 						{
 							return bytesRead;
 						}
