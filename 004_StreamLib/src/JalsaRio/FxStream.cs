@@ -180,27 +180,27 @@ namespace JalsaRio
                             var index = (i * bytesPerSample * channels);
                             // Input sits at 0 in sourceBuffer, but output goes at the caller's
                             // offset.
-                            var key = offset + index;
+                            var outputIndex = offset + index;
                             double l = processingBuffer[i * 2];
                             double r = processingBuffer[i * 2 + 1];
                             if (bytesPerSample == 2)
                             {
                                 // Scale back by 32768, clipped to the 16-bit range. The cast
                                 // truncates toward zero, so 0.5 gives 16384.
-                                Array.Copy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, l * 32768))), 0, array, key, bytesPerSample);
+                                Array.Copy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, l * 32768))), 0, array, outputIndex, bytesPerSample);
                                 // For mono output only the left value is written, and the
                                 // duplicated right value is dropped.
                                 if (channels > 1)
                                 {
-                                    Array.Copy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, r * 32768))), 0, array, key + bytesPerSample, bytesPerSample);
+                                    Array.Copy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, r * 32768))), 0, array, outputIndex + bytesPerSample, bytesPerSample);
                                 }
                             }
                             else
                             {
-                                Array.Copy(BitConverter.GetBytes((Single)l), 0, array, key, bytesPerSample);
+                                Array.Copy(BitConverter.GetBytes((Single)l), 0, array, outputIndex, bytesPerSample);
                                 if (channels > 1)
                                 {
-                                    Array.Copy(BitConverter.GetBytes((Single)r), 0, array, key + bytesPerSample, bytesPerSample);
+                                    Array.Copy(BitConverter.GetBytes((Single)r), 0, array, outputIndex + bytesPerSample, bytesPerSample);
                                 }
                             }
                         }

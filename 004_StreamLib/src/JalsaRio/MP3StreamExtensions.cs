@@ -29,7 +29,7 @@ namespace JalsaRio {
                         } catch(NullReferenceException) {
                             resultCallback(-1, -1);
                             return;
-                        } catch(System.IO.IOException) {
+                        } catch(IOException) {
                             resultCallback(-1, -1);
                             return;
                         } catch (ObjectDisposedException) {

@@ -453,9 +453,9 @@ namespace JalsaRio
 					handler(this, EventArgs.Empty);
 			}
 
-			var handler2 = StateChange;
-	        if(handler2 != null)
-				handler2(oldState, newState);
+			var stateChangeHandler = StateChange;
+	        if(stateChangeHandler != null)
+				stateChangeHandler(oldState, newState);
         }
 
         /// <summary>

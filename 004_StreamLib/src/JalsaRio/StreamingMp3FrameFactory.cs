@@ -120,7 +120,7 @@ namespace JalsaRio
 		}
 
 		/// <summary>Get a waiting frame from the queue.</summary>
-		public NAudio.FileFormats.Mp3.IMp3Frame GetNext()
+		public IMp3Frame GetNext()
 		{
 			// GetNext throws until the initial fill has ended, whether or not it succeeded. After
 			// that, an empty queue just returns null.
@@ -173,7 +173,7 @@ namespace JalsaRio
 
 			go = () =>
 				{
-					MP3StreamExt.TryAdvanceToNextFrameAsync(inputStream, (hb, amtAdvanced) =>
+					MP3StreamExt.TryAdvanceToNextFrameAsync(inputStream, (headerBits, amtAdvanced) =>
 						{
 							var frameIsValid = amtAdvanced >= 0;
 							if (!frameIsValid)
@@ -183,7 +183,7 @@ namespace JalsaRio
 								return;
 							}
 
-							BuildFrameFromCurrentPositionAsync(hb, (frame) =>
+							BuildFrameFromCurrentPositionAsync(headerBits, (frame) =>
 								{
 									// A frame is kept only when amtAdvanced is exactly 4. Any
 									// other value drops everything buffered so far and restarts

@@ -84,25 +84,25 @@ namespace JalsaRio
 					throw new Exception("not mp3 stream");
 				}
 
-                Stream resultstream = null;
+                Stream responseStream = null;
                 try
                 {
-                    resultstream = response.GetResponseStream();
+                    responseStream = response.GetResponseStream();
                 }
                 catch (Exception)
                 {
                 }
 
-                if (resultstream == null)
+                if (responseStream == null)
                 {
                     response.Close();
                     response = null;
                     throw new Exception("Could not get response stream");
                 }
-                this.stream = resultstream;
+                this.stream = responseStream;
                 // A Dispose during the request found nothing to close yet.
                 if (disposed)
-                    resultstream.Close();
+                    responseStream.Close();
         }
 
         public Stream GetStream()
@@ -233,18 +233,17 @@ namespace JalsaRio
         /// </summary>
         private void ReadCallback(IAsyncResult streamReadResult, byte[] buffer, int offset, int count, AsyncResult<int> clientResult, int retryCount)
 		{
-			AsyncResult<int> asyncResult = clientResult;
-			int num;
+			int bytesRead;
 			try
 			{
-			    num = stream.EndRead(streamReadResult);
+			    bytesRead = stream.EndRead(streamReadResult);
 			}
 			catch (Exception ex)
 			{
 				if (disposed)
 				{
 					// Reports disposal with the read error kept as the inner exception.
-					asyncResult.SetAsCompleted(new ObjectDisposedException("UriStream", ex), streamReadResult.CompletedSynchronously);
+					clientResult.SetAsCompleted(new ObjectDisposedException("UriStream", ex), streamReadResult.CompletedSynchronously);
 					return;
 				}
 
@@ -256,7 +255,7 @@ namespace JalsaRio
 					{
 						if (disposed)
 						{
-							asyncResult.SetAsCompleted(new ObjectDisposedException("UriStream", ex), streamReadResult.CompletedSynchronously);
+							clientResult.SetAsCompleted(new ObjectDisposedException("UriStream", ex), streamReadResult.CompletedSynchronously);
 							return;
 						}
 						try
@@ -270,7 +269,7 @@ namespace JalsaRio
 							retryCount++;
 							if(retryCount >= MAX_RETRIES)
 							{
-								asyncResult.SetAsCompleted(new MaxRetriesExceededException(), streamReadResult.CompletedSynchronously);
+								clientResult.SetAsCompleted(new MaxRetriesExceededException(), streamReadResult.CompletedSynchronously);
 								return;
 							}
 							continue;
@@ -280,7 +279,7 @@ namespace JalsaRio
 				});
 				return;
 			}
-			asyncResult.SetAsCompleted(num, streamReadResult.CompletedSynchronously);
+			clientResult.SetAsCompleted(bytesRead, streamReadResult.CompletedSynchronously);
 		}
 
 		public override int EndRead(IAsyncResult ar)
