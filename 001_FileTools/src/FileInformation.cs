@@ -28,26 +28,24 @@ namespace FileTools
 
             // The hash covers the file's bytes only; name, size and timestamp are taken separately
             // from FileInfo.
-            SHA512 mySHA512 = SHA512.Create();
+            SHA512 sha512 = SHA512.Create();
             string fileHashString = "";
-            using (mySHA512)
+            using (sha512)
             using (FileStream fileStream = File.OpenRead(filePath))
             {
-                    fileHashString = mySHA512.ComputeHash(fileStream).ToLowerCaseHexString();
+                    fileHashString = sha512.ComputeHash(fileStream).ToLowerCaseHexString();
             }
-            var fileInformation = new FileInformation{ 
+            return new FileInformation{ 
                     Hash = fileHashString, 
                     Name = file.Name,
                     FileSize = file.Length, 
                     Timestamp = file.LastWriteTimeUtc
             };
-            return fileInformation;
         }
         public XDocument AsXml()
         {            
             // Serialize returns the whole XML text, which is reparsed here into a document.
-            var returnValue = XDocument.Parse( this.Serialize() );
-            return returnValue;
+            return XDocument.Parse( this.Serialize() );
         }
         public static FileInformation FromXml(XDocument doc)
         {

@@ -6,13 +6,13 @@ namespace FileTools
 {
     static class SerializationHelper
     {
-        public static T Deserialize<T>(this string presetsString) where T : class
+        public static T Deserialize<T>(this string xml) where T : class
         {
             Type type = typeof(T);
 
             var serializer = new XmlSerializer(type);
 
-            using (TextReader textReader = new StringReader(presetsString))
+            using (TextReader textReader = new StringReader(xml))
             {
                 try
                 {
