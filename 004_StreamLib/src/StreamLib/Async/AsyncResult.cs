@@ -8,9 +8,9 @@ namespace StreamLib.Async
 
         public AsyncResult() { }
 
-        public void SetAsCompletedAsync(TResult s) { SetAsCompleted(s, false); }
+        public void SetAsCompletedAsync(TResult result) { SetAsCompleted(result, false); }
 
-        public new void SetAsCompleted(TResult s) { SetAsCompleted(s, true); }
+        public new void SetAsCompleted(TResult result) { SetAsCompleted(result, true); }
 
 
         public void SetAsCompleted(TResult result, Boolean completedSynchronously)

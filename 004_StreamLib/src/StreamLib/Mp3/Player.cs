@@ -149,7 +149,7 @@ namespace StreamLib.Mp3
         /// <summary>
         ///     Indicated that the player failed to play a part of the stream
         /// </summary>
-        public event EventHandler<StreamLib.Tuna.ExceptionEventArgs> PlaybackFailed;
+        public event EventHandler<ExceptionEventArgs> PlaybackFailed;
 
         /// <summary>
         ///     Notifies the controller of when a connection error has occurred that likely requires a full reconnect
@@ -298,7 +298,7 @@ namespace StreamLib.Mp3
             }
         }
 
-        private void OnMp3StreamPlayerPlaybackFailed(Object sender, StreamLib.Tuna.ExceptionEventArgs e)
+        private void OnMp3StreamPlayerPlaybackFailed(Object sender, ExceptionEventArgs e)
         {
             if (PlaybackFailed != null)
             {
@@ -319,15 +319,15 @@ namespace StreamLib.Mp3
             }
         }
 
-        private void SetPlaying(Boolean p)
+        private void SetPlaying(Boolean isPlaying)
         {
             // Setting the same value again raises no notifications.
-            if (p == playing)
+            if (isPlaying == playing)
             {
                 return;
             }
 
-            playing = p;
+            playing = isPlaying;
 
             PropertyChangedEventHandler propertyChanged = PropertyChanged;
             if (propertyChanged != null)

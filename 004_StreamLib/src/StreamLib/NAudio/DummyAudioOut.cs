@@ -105,15 +105,15 @@ namespace StreamLib.NAudio
             var fmt = waveProvider.WaveFormat;
             // At 176400 bytes per second and a delta of 0.213 s, this gives 37573. With BlockAlign
             // 4 and 2 channels that is cut to 37568, a multiple of 8.
-            var c = (int)Math.Round(fmt.AverageBytesPerSecond * delta);
-            c -= c % (fmt.BlockAlign * fmt.Channels);
+            var bytesWanted = (int)Math.Round(fmt.AverageBytesPerSecond * delta);
+            bytesWanted -= bytesWanted % (fmt.BlockAlign * fmt.Channels);
             // The buffer only grows and is reused between ticks.
-            if (readBuf == null || readBuf.Length < c)
+            if (readBuf == null || readBuf.Length < bytesWanted)
             {
-                readBuf = new byte[c];
+                readBuf = new byte[bytesWanted];
             }
 
-            var count = waveProvider.Read(readBuf, 0, c);
+            var count = waveProvider.Read(readBuf, 0, bytesWanted);
             // A zero read means the source ended. The timer stops and the event fires on the timer
             // thread.
             if (count == 0)

@@ -47,16 +47,15 @@ namespace StreamLib.Net {
                 }
             }
 
-            string ret = encoding.GetString(responseBytes);
-            return ret;
+            return encoding.GetString(responseBytes);
 
         }
         public static string PostValues(this WebClient client, Uri uri, NameValueCollection nvc) {
-            return PostValues(client, uri, nvc, System.Text.Encoding.UTF8);
+            return PostValues(client, uri, nvc, Encoding.UTF8);
         }
 
         public static string PostValues(this WebClient client, string url, NameValueCollection nvc) {
-            return PostValues(client, url, nvc, System.Text.Encoding.UTF8);
+            return PostValues(client, url, nvc, Encoding.UTF8);
         }
 
         /// <summary>

@@ -11,11 +11,11 @@ namespace StreamLib.Scheduling
         private readonly object timersLock = new object();
         private volatile bool disposed;
     
-        public IDisposable In(int period, Action action)
+        public IDisposable In(int delay, Action action)
         {
             Timer t = null;
             // Created stopped so the callback cannot fire before t is assigned and registered,
-            // which a period of 0 would otherwise allow.
+            // which a delay of 0 would otherwise allow.
             t = new Timer((_ =>
                 {
                     // The timer is removed and disposed before the action runs, so cancelling
@@ -28,9 +28,9 @@ namespace StreamLib.Scheduling
                 timers.Add(t);	
             }
 
-            // A period of Timeout.Infinite (-1) never fires and stays registered until cancelled;
+            // A delay of Timeout.Infinite (-1) never fires and stays registered until cancelled;
             // other negative values throw.
-            t.Change(period, Timeout.Infinite);
+            t.Change(delay, Timeout.Infinite);
             return new DisposeActionToken((() => this.StopTimer(t)));
         }
 

@@ -105,8 +105,7 @@ namespace StreamLib.Tuna
                         IsConnected = true;
 						// The service answers with a JSON array of stream ids; it replaces the
 						// previous list whole before listeners are told.
-						var result = data.DeserializeJson<int[]>();
-						audiostreamIds = result;
+						audiostreamIds = data.DeserializeJson<int[]>();
 						NotifyPropertyChanged("AudiostreamIds");
                     }, null);
             };

@@ -110,16 +110,16 @@ namespace StreamLib.Tuna
 		{
 		}
 
-		private void OnClientStreams(IEnumerable<StreamInfo> obj)
+		private void OnClientStreams(IEnumerable<StreamInfo> streams)
 		{
 			var dlg = Streams;
-			if (dlg != null) dlg(obj);
+			if (dlg != null) dlg(streams);
 		}
 
-		private void OnClientSong(SongInfo obj)
+		private void OnClientSong(SongInfo song)
 		{
 			var dlg = Song;
-			if (dlg != null) dlg(obj);
+			if (dlg != null) dlg(song);
 		}
 
 	}

@@ -144,8 +144,7 @@ namespace StreamLib.Tuna
 		private void Save()
 		{
 
-			var s = SerializationHelper.Serialize(presets);			
-			Properties.Settings.Default.Presets = s;
+			Properties.Settings.Default.Presets = SerializationHelper.Serialize(presets);
 			Properties.Settings.Default.Save();
 		}
 

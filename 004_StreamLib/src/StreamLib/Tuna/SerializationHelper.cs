@@ -18,9 +18,9 @@ namespace StreamLib.Tuna {
             XmlSerializer serializer = new XmlSerializer(t);
             // The reader is opened outside the try, so a null string throws here instead of
             // returning null; only failures while reading the XML are turned into null.
-            using (TextReader str = new StringReader(presetsString)) {
+            using (TextReader textReader = new StringReader(presetsString)) {
                 try {
-                    return (T)serializer.Deserialize(str);
+                    return (T)serializer.Deserialize(textReader);
                 } catch {
                     return null;
                 }
@@ -36,11 +36,11 @@ namespace StreamLib.Tuna {
         public static string Serialize<T>(this T obj) where T : class {
             Type t = typeof(T);
             XmlSerializer serializer = new XmlSerializer(t);
-            using (StringWriter str = new StringWriter()) {
+            using (StringWriter textWriter = new StringWriter()) {
                 // A StringWriter reports UTF-16, so the XML declaration says utf-16 even if the
                 // text is later saved in another encoding.
-                serializer.Serialize(str, obj);
-                return str.ToString();
+                serializer.Serialize(textWriter, obj);
+                return textWriter.ToString();
             }
         }
     }

@@ -205,8 +205,7 @@ namespace StreamLib.Tuna
             else
             {
                 
-                var host = String.Format("{0}.{1}", cId, uriBuilder.Host);
-                uriBuilder.Host = host;
+                uriBuilder.Host = String.Format("{0}.{1}", cId, uriBuilder.Host);
                 uriBuilder.Query = String.Format("connectionId={0}", cId);
                 uriBuilder.Path = "/backpassage/backchannel.ashx";
             }

@@ -19,14 +19,14 @@ namespace TunaDesktop.Controls
         /// <param name="val">The item to add</param>
         public static void Add<TKey, TVal>(this IDictionary<TKey, Queue<TVal>> dic, TKey key, TVal val)
         {
-            Queue<TVal> o = null;
+            Queue<TVal> queue = null;
             // For a missing key, store the new queue before enqueuing, so the first value lands in
             // the stored queue.
-            if (!dic.TryGetValue(key, out o))
+            if (!dic.TryGetValue(key, out queue))
             {
-                o = dic[key] = new Queue<TVal>();
+                queue = dic[key] = new Queue<TVal>();
             }
-            o.Enqueue(val);
+            queue.Enqueue(val);
         }
 
         /// <summary>
@@ -40,19 +40,19 @@ namespace TunaDesktop.Controls
         /// <returns>True if an item was returned, false if there was none</returns>
         public static Boolean TryGetNext<TKey, TVal>(this IDictionary<TKey, Queue<TVal>> dic, TKey key, out TVal val)
         {
-            Queue<TVal> o = null;
-            if (dic.TryGetValue(key, out o))
+            Queue<TVal> queue = null;
+            if (dic.TryGetValue(key, out queue))
             {
                 // A key mapped to null or to an empty queue yields false and stays in the
                 // dictionary.
-                if (o != null)
+                if (queue != null)
                 {
                     // Count is taken before dequeuing, so a count of 1 means the queue is now
                     // empty.
-                    int count = o.Count;
+                    int count = queue.Count;
                     if (count > 0)
                     {
-                        val = o.Dequeue();
+                        val = queue.Dequeue();
                         if (count == 1)
                         {
                             // Drop the emptied queue, so a later Add starts a fresh one.
