@@ -167,7 +167,7 @@ namespace TunaDesktop
             e.Cancel = true;
         }
 
-        private void CloseSharingHandler(object sender, System.Windows.RoutedEventArgs e)
+        private void CloseSharingHandler(object sender, RoutedEventArgs e)
         {
             Visibility = Visibility.Collapsed;
         }
@@ -386,15 +386,15 @@ namespace TunaDesktop
             tunaAppearSb.Begin(TunaSpinner, true);
 
             FacebookPreviewBox.Text = "";
-            var fbs = new FacebookMetaScraper(uri);
+            var scraper = new FacebookMetaScraper(uri);
 
-            fbs.Scraped += (_, __) =>
+            scraper.Scraped += (_, __) =>
             {
-                FacebookPreviewBox.Text = fbs.Meta;
+                FacebookPreviewBox.Text = scraper.Meta;
                 tunaHideSb.Begin(TunaSpinner, true);
             };
 
-            fbs.Scrape();
+            scraper.Scrape();
         }
 
         private void OnFacebookPlayer(object sender, RoutedEventArgs e)
@@ -482,15 +482,15 @@ namespace TunaDesktop
         /// </summary>
         private void UpdateMailMessage()
         {
-            MailTemplate prefs;
+            MailTemplate template;
             switch (buttonState)
             {
                 case ButtonState.Player:
-                    prefs = playerMailTemplate;
+                    template = playerMailTemplate;
                     break;
 
                 case ButtonState.Station:
-                    prefs = stationMailTemplate;
+                    template = stationMailTemplate;
                     break;
 
                 default:
@@ -500,7 +500,7 @@ namespace TunaDesktop
             // While a template is missing, the mail controls are disabled, and re-enabled once it
             // is there. Checking IsEnabled means the alert appears only the first time, not on
             // every keystroke in the name field.
-            if(prefs == null)
+            if(template == null)
             {
                 if (MailControls.IsEnabled)
                 {
@@ -520,12 +520,12 @@ namespace TunaDesktop
             var stationUrl = webRoot + "s/" + tuner.CurrentStreamId;
             var yourName = YourNameField.Text;
 
-            var subject = prefs.Subject.Replace("{$name$}", yourName);
+            var subject = template.Subject.Replace("{$name$}", yourName);
             // The trailing CRLF puts the body on its own line below the bold subject.
             subject = subject.RemoveDoubleSpaces() + "\r\n";
             var boldPart = new Bold(new Run(subject));
 
-            var body = prefs.Body.
+            var body = template.Body.
                 Replace("{$name$}", yourName).
                 Replace("{$slink$}", stationUrl);
             body = body.RemoveDoubleSpaces().RemoveDoubleLineBreaks();
@@ -565,7 +565,7 @@ namespace TunaDesktop
         /// <summary>
         /// Posts the share request to the same endpoint the templates came from.
         /// </summary>
-        private void OnSendMail(object s, System.Windows.RoutedEventArgs e)
+        private void OnSendMail(object s, RoutedEventArgs e)
         {
             const string senderName = "senderName";
             const string emailAddress = "emailAddress";

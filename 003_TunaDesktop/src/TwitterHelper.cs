@@ -21,14 +21,14 @@ namespace TunaDesktop
 
         Tuner tuner;
 
-        int MAX_CHARACTERS;
+        int maxChars;
 
         Random rnd = new Random();
 
         public TwitterHelper(Tuner tuner, int maxChars)
         {
             this.tuner = tuner;
-            this.MAX_CHARACTERS = maxChars;
+            this.maxChars = maxChars;
             MakeStrings();
         }
 
@@ -38,15 +38,14 @@ namespace TunaDesktop
             // be picked.
             int rand = rnd.Next(0, stationStrings.Count);
             stationMessage = stationStrings[rand];
-            var stationInfo = tuner.CurrentStationName;
+            var stationName = tuner.CurrentStationName;
 
             // With no station name, a fixed message is returned instead of a template.
-            if (String.IsNullOrEmpty(stationInfo))
+            if (String.IsNullOrEmpty(stationName))
             {
                 return "Enjoying great tunes on ObmeVik! Check it out at http://musicplayer.example";
             }
-            var returnMessage = MakeMessage(stationMessage, stationInfo);
-            return returnMessage;
+            return MakeMessage(stationMessage, stationName);
         }
 
         public string PlayerMessage()
@@ -60,12 +59,11 @@ namespace TunaDesktop
         {
             int rand = rnd.Next(0, trackStrings.Count);
             trackMessage = trackStrings[rand];
-            var trackInfo = tuner.Song;
+            var song = tuner.Song;
             // With no current song, the same fixed message as for a missing station is used.
-            var returnMessage = (trackInfo != null)
-                                    ? MakeMessage(trackMessage, trackInfo.FullTrackName)
-                                    : "Enjoying great tunes on ObmeVik! Check it out at http://musicplayer.example";
-            return returnMessage;
+            return (song != null)
+                       ? MakeMessage(trackMessage, song.FullTrackName)
+                       : "Enjoying great tunes on ObmeVik! Check it out at http://musicplayer.example";
         }
 
         /// <summary>
@@ -76,18 +74,17 @@ namespace TunaDesktop
             // A single pass only, so three blanks become two. This runs before measuring, so the
             // length check counts the text that is actually sent.
             messageInsert = messageInsert.Replace("  ", " "); //replace double blanks with single blanks
-            var messageLength = String.Format(messageStem, messageInsert).Length - MAX_CHARACTERS;
+            var overflow = String.Format(messageStem, messageInsert).Length - maxChars;
 
-            if (messageLength > 0)
+            if (overflow > 0)
             {
                 // Example: a formatted length of 150 with a limit of 140 gives an overflow of 10.
                 // Cutting 13 characters and adding "..." gives exactly 140.
-                messageInsert = messageInsert.Remove(messageInsert.Length-(messageLength + 3));
+                messageInsert = messageInsert.Remove(messageInsert.Length-(overflow + 3));
                 messageInsert = messageInsert + "...";
             }
 
-            var msg = String.Format(messageStem, messageInsert);
-            return msg;
+            return String.Format(messageStem, messageInsert);
         }
 
         void MakeStrings()
