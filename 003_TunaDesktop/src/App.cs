@@ -84,7 +84,7 @@ namespace TunaDesktop
 
             if (TunaDesktop.Properties.Settings.Default.UseSwRendering)
             {
-                RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
+                RenderOptions.ProcessRenderMode = RenderMode.SoftwareOnly;
             }
         }
 
@@ -95,9 +95,9 @@ namespace TunaDesktop
         /// </summary>
         private static void SendException(Exception exception)
         {
-            var asm = Assembly.GetEntryAssembly().GetName();
-            string appName = asm.Name;
-            string version = asm.Version.ToString();
+            var assemblyName = Assembly.GetEntryAssembly().GetName();
+            string appName = assemblyName.Name;
+            string version = assemblyName.Version.ToString();
 
             string exceptionData = BuildExceptionMessage(exception);
 

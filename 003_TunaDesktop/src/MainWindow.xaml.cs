@@ -388,14 +388,14 @@ namespace TunaDesktop
 
             // The handler removes itself, so the window handle is given to the tuner only once,
             // after the first render, when the HWND is known to exist.
-            EventHandler handler1 = null;
-            handler1 =
+            EventHandler onFirstRender = null;
+            onFirstRender =
                     delegate
                         {
-                            ContentRendered -= handler1;
+                            ContentRendered -= onFirstRender;
                             tuner.WindowHandle = new WindowInteropHelper(this).Handle;
                         };
-            ContentRendered += handler1;
+            ContentRendered += onFirstRender;
         }
 
         #endregion
@@ -555,7 +555,7 @@ namespace TunaDesktop
                 // Go through each slot and sync it with a preset
                 for (int i = 0; i < tuner.Presets.Count; i++)
                 {
-                    CustomPresetButton container = presetsContainer[i];
+                    CustomPresetButton presetButton = presetsContainer[i];
                     PresetInfo presetInfo = this.tuner.Presets[i];
                     int streamId = -1;
 
@@ -589,7 +589,7 @@ namespace TunaDesktop
                     }
                     // In store mode every slot is enabled so an empty one can receive the current
                     // station. Otherwise only slots holding a stream id are clickable.
-                    container.Enabled = presetsContainer.StoreMode || streamId >= 0;
+                    presetButton.Enabled = presetsContainer.StoreMode || streamId >= 0;
                 }
 
                 if (!anyPresetSelected)
@@ -846,10 +846,10 @@ namespace TunaDesktop
                     if (tuner.IsPlaying)
                     {
                         // Wait until the tuner stops playing
-                        EventHandler cont = delegate { mre.Set(); };
+                        EventHandler onPlaybackStopped = delegate { mre.Set(); };
                         // Subscribe before calling Stop, so a PlaybackStopped raised during Stop
                         // itself is not missed.
-                        tuner.PlaybackStopped += cont;
+                        tuner.PlaybackStopped += onPlaybackStopped;
                         try
                         {
                             tuner.Stop();

@@ -47,7 +47,7 @@ namespace TunaDesktop.Dialogs
             e.Cancel = true;
         }
 
-        private void CloseSettingsHandler(object sender, RoutedEventArgs e)
+        private void CloseAboutHandler(object sender, RoutedEventArgs e)
         {
             Visibility = Visibility.Hidden;
         }

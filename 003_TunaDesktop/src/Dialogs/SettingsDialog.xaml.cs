@@ -80,8 +80,8 @@ namespace TunaDesktop.Dialogs
                 // The box shows acceleration but the setting stores software rendering, so the
                 // value is inverted. An indeterminate state counts as unchecked and selects
                 // software rendering.
-                Properties.Settings.Default.UseSwRendering = !(videoAccelerationCheckBox.IsChecked ?? false);
-                Properties.Settings.Default.Save();
+                Settings.Default.UseSwRendering = !(videoAccelerationCheckBox.IsChecked ?? false);
+                Settings.Default.Save();
                 saveButton.IsEnabled = true;
                 saved = false;
             };
@@ -90,8 +90,8 @@ namespace TunaDesktop.Dialogs
 
             RoutedEventHandler onTrayNotificationChanged = (s, e) =>
             {
-                Properties.Settings.Default.ShowTrayNotifications = trayNotificationCheckBox.IsChecked ?? true;
-                Properties.Settings.Default.Save();
+                Settings.Default.ShowTrayNotifications = trayNotificationCheckBox.IsChecked ?? true;
+                Settings.Default.Save();
                 saveButton.IsEnabled = true;
                 saved = false;
             };
@@ -162,16 +162,16 @@ namespace TunaDesktop.Dialogs
         /// <summary>
         /// Records the current values as the rollback snapshot, then copies them into the controls.
         /// </summary>
-        private void SyncControlsWithCurrentSettings(AudioSettings directXSettings, EffectsSettings effectsSettings)
+        private void SyncControlsWithCurrentSettings(AudioSettings audioSettings, EffectsSettings effectsSettings)
         {
-            settings = new SettingsDialogSettings(directXSettings.BufferSize, directXSettings.DeviceIndex,
-                Properties.Settings.Default.UseSwRendering, Properties.Settings.Default.ShowTrayNotifications,
+            settings = new SettingsDialogSettings(audioSettings.BufferSize, audioSettings.DeviceIndex,
+                Settings.Default.UseSwRendering, Settings.Default.ShowTrayNotifications,
                 effectsSettings.Enabled, Settings.Default.HotkeysEnabled);
 
-            bufferSizeSlider.Value = directXSettings.BufferSize;
-            deviceListBox.SelectedIndex = directXSettings.DeviceIndex;
-            videoAccelerationCheckBox.IsChecked = !Properties.Settings.Default.UseSwRendering;
-            trayNotificationCheckBox.IsChecked = Properties.Settings.Default.ShowTrayNotifications;
+            bufferSizeSlider.Value = audioSettings.BufferSize;
+            deviceListBox.SelectedIndex = audioSettings.DeviceIndex;
+            videoAccelerationCheckBox.IsChecked = !Settings.Default.UseSwRendering;
+            trayNotificationCheckBox.IsChecked = Settings.Default.ShowTrayNotifications;
             dspCheckBox.IsChecked = effectsSettings.Enabled;
             hotkeysCheckBox.IsChecked = Settings.Default.HotkeysEnabled;
         }
@@ -184,13 +184,12 @@ namespace TunaDesktop.Dialogs
             audioSettings.DeviceIndex = settings.DeviceIndex;
             effectsSettings.Enabled = settings.IsDspEnabled;
 
-            var useSwRendering = settings.UseSwRendering;
-            Properties.Settings.Default.UseSwRendering = useSwRendering;
-            Properties.Settings.Default.ShowTrayNotifications = settings.ShowTrayNotifications;
-            Properties.Settings.Default.HotkeysEnabled = settings.HotkeysEnabled;
+            Settings.Default.UseSwRendering = settings.UseSwRendering;
+            Settings.Default.ShowTrayNotifications = settings.ShowTrayNotifications;
+            Settings.Default.HotkeysEnabled = settings.HotkeysEnabled;
             // Persist the reverted toggles, because their handlers already saved the changed
             // values.
-            Properties.Settings.Default.Save();
+            Settings.Default.Save();
         }
 
         /// <summary>

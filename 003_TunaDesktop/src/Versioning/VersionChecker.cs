@@ -23,9 +23,9 @@ namespace TunaDesktop.Versioning
         {
             var appsettings = ConfigurationManager.AppSettings;
             
-            string decryptedRoot = appsettings["webRoot"];
+            string webRoot = appsettings["webRoot"];
             // Force using HTTPS for the version check request
-            var ub = new UriBuilder(decryptedRoot) { Scheme = "https", Port = 443 };
+            var ub = new UriBuilder(webRoot) { Scheme = "https", Port = 443 };
             // Appends the file-info path to whatever path webRoot has, adding a slash only when it
             // doesn't already end in one.
             ub.Path = ub.Path + (ub.Path.EndsWith("/") ? string.Empty : "/") + "static/desktop/ObmeVik.exe.fileinfo.xml";
@@ -82,9 +82,9 @@ namespace TunaDesktop.Versioning
 
                 // A positive online UpdatePriority or force skips the throttle. Otherwise more
                 // than 3 days must have passed since the last recorded check.
-                bool availabilityCheck = force || onlineFile.UpdatePriority > 0 || (DateTime.UtcNow - Settings.Default.LastUpdateCheck).TotalDays > DAYS_BETWEEN_UPDATE_CHECKS;
+                bool checkDue = force || onlineFile.UpdatePriority > 0 || (DateTime.UtcNow - Settings.Default.LastUpdateCheck).TotalDays > DAYS_BETWEEN_UPDATE_CHECKS;
 
-                if (!availabilityCheck)
+                if (!checkDue)
                 {
                     callback(false, 0);
                     return;
