@@ -55,41 +55,41 @@ namespace TunaDesktop.Controls
         void SetUpAnimations()
         {
             var t = TimeSpan.FromSeconds(0.14);
-            var fanim = new DoubleAnimation(1, 0, t);
-            var sanim = new DoubleAnimation(0, 1, t);
+            var fadeOut = new DoubleAnimation(1, 0, t);
+            var fadeIn = new DoubleAnimation(0, 1, t);
 
-            fadeAnimation.Children.Add(fanim);
-            showAnimation.Children.Add(sanim);
+            fadeAnimation.Children.Add(fadeOut);
+            showAnimation.Children.Add(fadeIn);
 
-            Storyboard.SetTargetName(fanim, this.Name);
-            Storyboard.SetTargetProperty(fanim, new PropertyPath(Image.OpacityProperty));
+            Storyboard.SetTargetName(fadeOut, this.Name);
+            Storyboard.SetTargetProperty(fadeOut, new PropertyPath(Image.OpacityProperty));
 
-            Storyboard.SetTargetName(sanim, this.Name);
-            Storyboard.SetTargetProperty(sanim, new PropertyPath(Image.OpacityProperty));
+            Storyboard.SetTargetName(fadeIn, this.Name);
+            Storyboard.SetTargetProperty(fadeIn, new PropertyPath(Image.OpacityProperty));
 
             double from = .85;
             double to = 1;
             // The pop lasts 0.1 s, so it ends before the 0.14 s opacity change.
             double time = .1;
-            var grow = new DoubleAnimation(from, to, TimeSpan.FromSeconds(time));
-            var grow2 = new DoubleAnimation(from, to, TimeSpan.FromSeconds(time));
+            var growX = new DoubleAnimation(from, to, TimeSpan.FromSeconds(time));
+            var growY = new DoubleAnimation(from, to, TimeSpan.FromSeconds(time));
 
             var scaleTrans = new ScaleTransform(1, 1);
-            // Scaling about the centre makes the image grow from its middle rather than from the
+            // Scaling about the centre makes the image growX from its middle rather than from the
             // top-left corner.
             RenderTransformOrigin = new Point(0.5, .5);
             RenderTransform = scaleTrans;
 
             // These paths go through RenderTransform, so they only work while it is still the
             // ScaleTransform set above.
-            Storyboard.SetTargetProperty(grow2, new PropertyPath("RenderTransform.ScaleY"));
-            Storyboard.SetTargetProperty(grow, new PropertyPath("RenderTransform.ScaleX"));
+            Storyboard.SetTargetProperty(growY, new PropertyPath("RenderTransform.ScaleY"));
+            Storyboard.SetTargetProperty(growX, new PropertyPath("RenderTransform.ScaleX"));
 
-            Storyboard.SetTargetName(grow, Name );
-            Storyboard.SetTargetName(grow2, Name );
+            Storyboard.SetTargetName(growX, Name );
+            Storyboard.SetTargetName(growY, Name );
 
-            showAnimation.Children.Add(grow);
-            showAnimation.Children.Add(grow2);
+            showAnimation.Children.Add(growX);
+            showAnimation.Children.Add(growY);
         }
 
         internal void FadeDown()

@@ -154,7 +154,7 @@ namespace TunaDesktop.Controls
             // loaded through the same handler, and since it passes this check the recursion stops.
             if (src.Width < 20 || src.Height < 20)
             {
-                DownloadImage(new Uri(System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Images", "TunaLogoNew.png")), handler);
+                DownloadImage(new Uri(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Images", "TunaLogoNew.png")), handler);
                 return true;
             }
             return false;

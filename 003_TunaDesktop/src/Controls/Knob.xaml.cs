@@ -27,10 +27,10 @@ namespace TunaDesktop.Controls
 		// Define the Label Dependency property you can data bind against etc
 		public static readonly DependencyProperty LabelProperty =
 			DependencyProperty.Register("Label", typeof (string), typeof (Knob),
-				new UIPropertyMetadata(string.Empty, (a, b) =>
+				new UIPropertyMetadata(string.Empty, (d, e) =>
 				{
-					var knob = (Knob) a;
-					knob.label.Text = (string) b.NewValue;
+					var knob = (Knob) d;
+					knob.label.Text = (string) e.NewValue;
 				}));
 
 		#endregion
@@ -38,7 +38,7 @@ namespace TunaDesktop.Controls
 		public Knob()
 		{
 			InitializeComponent();
-			Loaded += (a1, b2) =>
+			Loaded += (sender, args) =>
 			{
 				var converter = new SliderRotationConverter(Slider);
 				var binding = new System.Windows.Data.Binding
@@ -97,10 +97,10 @@ namespace TunaDesktop.Controls
 		public static readonly DependencyProperty ValueProperty =
 			DependencyProperty.Register("Value", typeof (double), typeof (Knob),
 				new FrameworkPropertyMetadata(default(double), FrameworkPropertyMetadataOptions.AffectsRender,
-					(a, b) =>
+					(d, e) =>
 					{
-						var knob = (Knob) a;
-						knob.Slider.Value = (double) b.NewValue;
+						var knob = (Knob) d;
+						knob.Slider.Value = (double) e.NewValue;
 					}));
 
 		private void OnKnobMouseDown(object sender, MouseButtonEventArgs e)

@@ -23,7 +23,7 @@ namespace TunaDesktop.Controls {
             // Requires Application.Current.MainWindow to exist when this control is built. The
             // bubble follows the window as it moves.
             mainWindow.LocationChanged += (s, e) => PositionInfoBubble();
-            if (mainWindow.IsLoaded == false) {
+            if (!mainWindow.IsLoaded) {
                 // Note: We need to wait until the mainWindow has loaded before we use it
                 // as the owner of the infoBubble
                 RoutedEventHandler handler = null;

@@ -22,8 +22,7 @@ namespace TunaDesktop.Converters
 		{
 		    var valueDouble = (double) value;
 		    const int maxRotation = 300;
-		    var current = (valueDouble - slider.Minimum)/(slider.Maximum - slider.Minimum)*maxRotation - maxRotation/2.0;
-			return current;
+			return (valueDouble - slider.Minimum)/(slider.Maximum - slider.Minimum)*maxRotation - maxRotation/2.0;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -190,9 +190,9 @@ namespace TunaDesktop.WindowsInterop {
                         // The items are copied to a list first, because disposing a ToolStripItem
                         // removes it from its owner's Items while that collection is being
                         // enumerated.
-                        var ddItems = _notifyIcon.ContextMenuStrip.Items.Cast<WinForms.ToolStripItem>().ToList();
-                        foreach (var disposable in ddItems) {
-                            if (disposable != null) disposable.Dispose();
+                        var items = _notifyIcon.ContextMenuStrip.Items.Cast<WinForms.ToolStripItem>().ToList();
+                        foreach (var item in items) {
+                            if (item != null) item.Dispose();
                         }
                     }
 

@@ -17,11 +17,11 @@ namespace TunaDesktop.Controls.MarqueeSearch.SubControls
 			canMain.Height = Height;
 			// Search mode is closed before the event is forwarded, so listeners already see the
 			// banner again.
-			searchBox.StationSelected += (arg1, arg2) => {
+			searchBox.StationSelected += (sender, station) => {
 				ShowSearch (false);
 				var handler = StationSelected;
 				if (handler != null) {
-					handler (arg1, arg2);
+					handler (sender, station);
 				}
 			};
 			searchBox.FocusLeave += (sender, e) => ShowSearch (false);
