@@ -23,9 +23,9 @@ namespace TunaDesktop.Controls
 		{
 		this.InitializeComponent();
 		
-		this.presets = System.Linq.Enumerable.ToList<CustomPresetButton>(System.Linq.Enumerable.Cast<CustomPresetButton>(System.Linq.Enumerable.Where<System.Windows.UIElement>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.presetsContainer.Children), ((System.Func<System.Windows.UIElement,bool>)((System.Windows.UIElement el) => {
-						return (bool)(el is CustomPresetButton);
-					})))));
+		this.presets = System.Linq.Enumerable.ToList<CustomPresetButton>(System.Linq.Enumerable.Cast<CustomPresetButton>(System.Linq.Enumerable.Where<System.Windows.UIElement>(System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.presetsContainer.Children), (System.Windows.UIElement el) => {
+						return el is CustomPresetButton;
+					})));
 		
 		this.SetupAnimations();
 		
@@ -47,10 +47,10 @@ namespace TunaDesktop.Controls
 		  set
 		  {
 		    this.selectedIndex = value;
-		    for (int i = 0; (i < this.presets.Count); i = (i + 1))
+		    for (int i = 0; i < this.presets.Count; i++)
 		    {
 		      CustomPresetButton current = this.presets[i];
-		      current.IsChecked = new System.Nullable<bool>((i == this.selectedIndex));
+		      current.IsChecked = i == this.selectedIndex;
 		    }
 		  }
 		}
@@ -89,7 +89,7 @@ namespace TunaDesktop.Controls
 		{
 		foreach (CustomPresetButton current in this.presets)
 		{
-		current.IsChecked = new System.Nullable<bool>(false);
+		current.IsChecked = false;
 		}
 		
 		this.selectedIndex = -1;
@@ -103,12 +103,12 @@ namespace TunaDesktop.Controls
 		{
 		CustomPresetButton current = this.presets[i];
 		int index = i;
-		current.Checked += new System.Windows.RoutedEventHandler(((object s, System.Windows.RoutedEventArgs e) => {
+		current.Checked += (object s, System.Windows.RoutedEventArgs e) => {
 					this.OnPresetChanged(index);
-				}));
+				};
 		int maxStringLen = 80;
-		current.TipMethod = new System.Func<string>(() => {
-					if ((this.StoreMode == false))
+		current.TipMethod = () => {
+					if (!this.StoreMode)
 					{
 						if ((this.TipMethod != null))
 						{
@@ -140,28 +140,27 @@ namespace TunaDesktop.Controls
 							}
 						}
 					}
-				});
-		i = (i + 1);
+				};
+		i++;
 		}
 		}
 		}
 		
 		private string TrimString(string inString, int maxLen)
 		{
-		if (((string.IsNullOrEmpty(inString) || (inString.Length <= maxLen)) == true))
+		if (string.IsNullOrEmpty(inString) || inString.Length <= maxLen)
 		{
 		return inString;
 		}
 		else {
-		string result = string.Concat(inString.Substring(0, (maxLen - 3)), "...");
-		return result;
+		return string.Concat(inString.Substring(0, (maxLen - 3)), "...");
 		}
 		}
 		
 		private void OnPresetChanged(int presetIndex)
 		{
 		this.selectedIndex = presetIndex;
-		if ((this.storeMode == false))
+		if (!this.storeMode)
 		{
 		System.EventHandler presetChanged = this.PresetChanged;
 		if ((presetChanged != null))
@@ -218,24 +217,24 @@ namespace TunaDesktop.Controls
 		private void SetupAnimations()
 		{
 		this.blinkSb = new System.Windows.Media.Animation.Storyboard();
-		double d = 1;
+		double cycleSeconds = 1;
 		System.Windows.Media.Animation.LinearDoubleKeyFrame halftimeBlink = new System.Windows.Media.Animation.LinearDoubleKeyFrame();
 		double blinksPerSecond = 6;
-		halftimeBlink.KeyTime = System.TimeSpan.FromSeconds((d / blinksPerSecond));
+		halftimeBlink.KeyTime = System.TimeSpan.FromSeconds((cycleSeconds / blinksPerSecond));
 		halftimeBlink.Value = 0.5;
 		System.Windows.Media.Animation.LinearDoubleKeyFrame fadeOut = new System.Windows.Media.Animation.LinearDoubleKeyFrame();
-		fadeOut.KeyTime = System.TimeSpan.FromSeconds((4 * (d / blinksPerSecond)));
+		fadeOut.KeyTime = System.TimeSpan.FromSeconds((4 * (cycleSeconds / blinksPerSecond)));
 		fadeOut.Value = 0;
 		this.blinking.KeyFrames.Add(halftimeBlink);
 		this.blinking.KeyFrames.Add(fadeOut);
-		this.blinking.Duration = System.TimeSpan.FromSeconds(d);
+		this.blinking.Duration = System.TimeSpan.FromSeconds(cycleSeconds);
 		this.blinking.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
 		this.blinkSb.Children.Add(this.blinking);
-		this.hide.To = new System.Nullable<double>(0);
-		this.hide.From = new System.Nullable<double>(1);
+		this.hide.To = 0;
+		this.hide.From = 1;
 		this.hide.Duration = System.TimeSpan.FromSeconds(0);
-		this.show.To = new System.Nullable<double>(1);
-		this.show.From = new System.Nullable<double>(0);
+		this.show.To = 1;
+		this.show.From = 0;
 		this.show.Duration = System.TimeSpan.FromSeconds(0);
 		this.goBlinkState.Children.Add(this.hide);
 		this.goBlinkState.Children.Add(this.show);
